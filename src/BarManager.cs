@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class BarManager : MonoBehaviour
+{
+   
+    public int maxRigidBodies = 50;
+
+    public static List<GameObject> knownBeerBottles = new List<GameObject>();
+    public static GameObject myBeerBottle = null;
+
+    void Update()
+    {
+        int indexOfMyBottle = -1;
+        // Trimming only runs while the count is at most maxRigidBodies, and stops once it falls
+        // below that.
+        if (knownBeerBottles.Count <= maxRigidBodies) {
+            if (myBeerBottle != null) {
+                indexOfMyBottle = knownBeerBottles.IndexOf(myBeerBottle);
+            }
+            // Removal goes from the end of the list, which holds the oldest bottles because new
+            // ones are inserted at index 0. The player's own bottle is skipped.
+            for (int i = knownBeerBottles.Count-1; i >= 0; i--) {
+                if (i != indexOfMyBottle) { 
+                    if (knownBeerBottles.Count < maxRigidBodies) {
+                        break;
+                    }
+                    knownBeerBottles.RemoveAt(i);
+                }
+            }
+        }
+    }
+}
