@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Every test starts from a fresh run: an empty scene, clock at zero, no PlayerPrefs, and the
+// scripts' static fields as a new process has them.
+public abstract class World : IDisposable
+{
+    protected World()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "playerprefs-tests.json"));
+        Host.Reset();
+        Time.captureDeltaTime = 1f / 60f;
+        UnityEngine.Random.InitState(1);
+        foreach (var type in typeof(TTPlayerLogic).Assembly.GetTypes())
+            if (!type.ContainsGenericParameters) type.TypeInitializer?.Invoke(null, null);
+    }
+
+    public void Dispose() => Host.Reset();
+
+    // A scene object carrying T, set up before its Awake as a loaded scene would have it.
+    protected static T Add<T>(string name, Action<T> setUp = null, Transform parent = null) where T : Component
+    {
+        T c = null;
+        Host.Build(() =>
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            c = go.AddComponent<T>();
+            setUp?.Invoke(c);
+        });
+        return c;
+    }
+
+    // Sets a serialized private field, as the inspector would.
+    protected static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+    protected static void AssertNear(float expected, float actual, float tolerance = 1e-3f) =>
+        Assert.True(Math.Abs(expected - actual) <= tolerance, $"expected {expected}, got {actual}");
+
+    protected static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = 1e-3f) =>
+        Assert.True((expected - actual).magnitude <= tolerance, $"expected {expected}, got {actual}");
+}
