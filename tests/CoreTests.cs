@@ -11,7 +11,6 @@ public class CoreTests : World
     {
         var text = Add<TextMeshProUGUI>("Announcement", t => t.gameObject.AddComponent<Announcement>());
         var announcement = text.GetComponent<Announcement>();
-        Announcement.announcement = "";
         Host.Frame();
         Assert.StartsWith("Welcome Home!", text.text);
         Assert.True(text.enabled);

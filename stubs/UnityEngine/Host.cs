@@ -38,6 +38,8 @@ namespace UnityEngine
         public static void Hold(KeyCode key) { Input.pending.Add(key); }
         public static void Release(KeyCode key) { Input.releasing.Add(key); }
         public static bool IsHeld(KeyCode key) => Input.held.Contains(key);
+        // Unity's key names, as InputManager.asset writes them: "e", "left shift", "f1", "tab".
+        public static KeyCode KeyFromName(string name) => Input.KeyFromName(name);
 
         // Mouse movement (Mouse X, Mouse Y) and scroll for the next frame.
         public static void MoveMouse(float x, float y, float scroll = 0f) { Input.mouseDelta = new Vector3(x, y, scroll); }

@@ -100,7 +100,7 @@ namespace UnityEngine
         }
 
         // Unity's key names: "a", "1", "left shift", "up", "f1", "mouse 0", "[1]" for the keypad.
-        public static KeyCode KeyFromName(string name)
+        internal static KeyCode KeyFromName(string name)
         {
             name = name.Trim().ToLowerInvariant();
             if (name == "") return KeyCode.None;

@@ -12,8 +12,9 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
+        // Boxes that only touch do not intersect.
         public bool Intersects(Bounds o) =>
-            min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
+            min.x < o.max.x - 1e-4f && max.x > o.min.x + 1e-4f && min.y < o.max.y - 1e-4f && max.y > o.min.y + 1e-4f && min.z < o.max.z - 1e-4f && max.z > o.min.z + 1e-4f;
     }
 
     public class Collider : Component

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Photon.Pun;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The host: plays the engine's part. It loads the login scene, runs frames and reads one command a
+// line from standard input, printing what the scripts log and the texts they show.
+public static class Program
+{
+    static readonly string[] watched = { "LoginToSceneID", "Loading", "ChooseWorld", "LoginWithoutSceneID", "Notification", "HelpPanel", "ChatPanel", "SettingsTab" };
+    static readonly Dictionary<object, string> shown = new Dictionary<object, string>();
+    static Vector3 lastPosition;
+    static bool lastCursor = true;
+
+    public static void Main(string[] args)
+    {
+        Scenes.Register(args.Contains("--portal"));
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Login");
+        Host.Frames(2);
+        Console.WriteLine("Commands: press KEY | hold KEY | release KEY | mouse DX DY [SCROLL] | wait SECONDS | click BUTTON | type TEXT | remote | quit");
+        Report();
+        string line;
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            try { Run(line.Trim()); }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("? " + e.Message); }
+            Report();
+        }
+        Application.Quit();
+    }
+
+    static void Run(string line)
+    {
+        int space = line.IndexOf(' ');
+        string command = space < 0 ? line : line.Substring(0, space);
+        string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+        string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        switch (command)
+        {
+            case "": Host.Frames(6); break;
+            case "press": Host.Press(Host.KeyFromName(rest)); Host.Frames(2); break;
+            case "hold": Host.Hold(Host.KeyFromName(rest)); Host.Frames(1); break;
+            case "release": Host.Release(Host.KeyFromName(rest)); Host.Frames(1); break;
+            case "mouse":
+                Host.MoveMouse(Number(words[0]), Number(words[1]), words.Length > 2 ? Number(words[2]) : 0f);
+                Host.Frames(1);
+                break;
+            case "wait": Host.Seconds(Number(rest)); break;
+            case "click":
+                var button = Resources.FindObjectsOfTypeAll(typeof(Button)).Cast<Button>().FirstOrDefault(b => b.name == rest && b.isActiveAndEnabled);
+                if (button == null) { Console.WriteLine("? no button " + rest + " is shown"); return; }
+                button.onClick.Invoke();
+                Host.Frames(2);
+                break;
+            case "type":
+                var field = UnityEngine.Object.FindObjectOfType<InputField>();
+                if (field == null) { Console.WriteLine("? no text field is shown"); return; }
+                field.text = rest;
+                break;
+            case "remote":
+                if (!TTStayinAlive.LocalPlayerInstance) { Console.WriteLine("? no local player yet"); return; }
+                var copy = Host.RemoteCopy(TTStayinAlive.LocalPlayerInstance.GetComponent<PhotonView>());
+                Host.Frames(12);
+                Console.WriteLine("remote copy of " + PhotonNetwork.NickName + " at " + copy.transform.position);
+                break;
+            case "quit": Application.Quit(); break;
+            default: Console.WriteLine("? unknown command " + command); break;
+        }
+    }
+
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    // Prints the panels shown or hidden, the texts that changed, the player's moves and the cursor.
+    static void Report()
+    {
+        foreach (var name in watched)
+        {
+            var panel = Resources.FindObjectsOfTypeAll(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == name);
+            string state = panel != null && panel.activeInHierarchy ? "shown" : "hidden";
+            if (panel != null && (shown.TryGetValue(name, out var before) ? before : "hidden") != state) Console.WriteLine("[" + name + " " + state + "]");
+            shown[name] = state;
+        }
+        foreach (var o in Resources.FindObjectsOfTypeAll(typeof(Graphic)))
+        {
+            var g = (Graphic)o;
+            string text = g is TextMeshProUGUI t ? t.text : g is Text u ? u.text : null;
+            if (text == null || text == "" || !g.isActiveAndEnabled || g.name == "FPS") continue;
+            if (!shown.TryGetValue(g, out var before) || before != text) Console.WriteLine(g.name + ": " + text);
+            shown[g] = text;
+        }
+        var player = TTStayinAlive.LocalPlayerInstance;
+        if (player && (player.transform.position - lastPosition).magnitude > 0.05f)
+        {
+            lastPosition = player.transform.position;
+            Console.WriteLine("player at " + lastPosition);
+        }
+        if (Cursor.visible != lastCursor)
+        {
+            lastCursor = Cursor.visible;
+            Console.WriteLine(lastCursor ? "cursor free" : "cursor locked for mouse look");
+        }
+    }
+}
