@@ -35,6 +35,40 @@ public abstract class World : IDisposable
         return c;
     }
 
+    // Loads a scene of the example, as the game does, and runs its first frame.
+    protected static void Load(string scene, bool usePortal = false)
+    {
+        Scenes.Register(usePortal);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Host.Frame();
+    }
+
+    protected static GameObject Find(string name) =>
+        Array.Find((GameObject[])Array.ConvertAll(Resources.FindObjectsOfTypeAll(typeof(GameObject)), o => (GameObject)o), g => g.name == name);
+
+    protected static T Find<T>() where T : UnityEngine.Object => (T)Resources.FindObjectsOfTypeAll(typeof(T))[0];
+
+    // Clicks a shown button, which calls the method its scene wires to it.
+    protected static void Click(string name)
+    {
+        var button = (UnityEngine.UI.Button)Array.Find(Resources.FindObjectsOfTypeAll(typeof(UnityEngine.UI.Button)), b => b.name == name);
+        Assert.True(button.isActiveAndEnabled, name + " is not shown");
+        button.onClick.Invoke();
+        Host.Frames(2);
+    }
+
+    // Signs in with a typed name and joins the world.
+    protected static GameObject EnterWorld(string name = "Alice")
+    {
+        Load("Login");
+        Host.Frames(2);
+        Find<UnityEngine.UI.InputField>().text = name;
+        Click("Login");
+        Click("JoinWorld");
+        Host.Frames(3);
+        return TTStayinAlive.LocalPlayerInstance;
+    }
+
     // Sets a serialized private field, as the inspector would.
     protected static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
