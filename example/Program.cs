@@ -14,6 +14,8 @@ public static class Program
     static readonly string[] watched = { "LoginToSceneID", "Loading", "ChooseWorld", "LoginWithoutSceneID", "Notification", "HelpPanel", "ChatPanel", "SettingsTab" };
     static readonly Dictionary<object, string> shown = new Dictionary<object, string>();
     static Vector3 lastPosition;
+    static float lastDrunkenness;
+    static string lastHand = "";
     static bool lastCursor = true;
 
     public static void Main(string[] args)
@@ -97,6 +99,15 @@ public static class Program
         {
             lastPosition = player.transform.position;
             Console.WriteLine("player at " + lastPosition);
+        }
+        if (player)
+        {
+            var drunk = player.GetComponent<TTDrunk>();
+            string hand = drunk.beerBottleParent.childCount > 0 ? drunk.beerBottleParent.GetChild(0).name.Replace("(Clone)", "") : "";
+            if (hand != lastHand) Console.WriteLine(hand != "" ? "in hand: " + hand : "the empty bottle is thrown");
+            lastHand = hand;
+            if (Mathf.Abs(drunk.drunkenness - lastDrunkenness) >= 0.01f) Console.WriteLine("drunkenness " + drunk.drunkenness.ToString("0.00"));
+            lastDrunkenness = drunk.drunkenness;
         }
         if (Cursor.visible != lastCursor)
         {

@@ -97,9 +97,109 @@ public static class Scenes
         Obj("PlayerStartPos", null, 0, 0.01f, 0);
         Add<BoxCollider>("Ground", null, 0, -0.5f, 0).size = new Vector3(400, 1, 400);
         Add<PlayerSpawner>("Spawner").playerPrefab = PhotonNetwork.PrefabPool.ResourceCache["Player"];
+        Obj("CompoResetPos", null, 50, 0.01f, -50);
         Hud();
         Sky();
         Decor();
+        Interactions();
+    }
+
+    static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 44100), 2, 44100, false);
+
+    // A trigger volume that the local player walks into.
+    static GameObject Area(string name, float x, float z, float size = 4f)
+    {
+        var area = Obj(name, null, x, 1.5f, z);
+        var box = area.AddComponent<BoxCollider>();
+        box.size = new Vector3(size, 3, size);
+        box.isTrigger = true;
+        return area;
+    }
+
+    static GameObject Drink(string name, float drunkenPerSwig, int numSwigs)
+    {
+        var drink = Obj(name);
+        var info = drink.AddComponent<DrinkInfo>();
+        info.drunkenPerSwig = drunkenPerSwig;
+        info.numSwigs = numSwigs;
+        drink.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.3f, 0.1f);
+        drink.GetComponent<BoxCollider>().enabled = false;
+        drink.AddComponent<MeshRenderer>();
+        return drink;
+    }
+
+    // The world's things to use: bars, music, the photo booth, the pick-up item, portals, Okkies and more.
+    static void Interactions()
+    {
+        var beers = Host.Prefab(() => Drink("Beer", 0.1f, 3));
+        var wine = Host.Prefab(() => Drink("Wine", 0.2f, 2));
+        Set(Area("Bar", 10, 10).AddComponent<BarInstance>(), "beerBottlePrefabs", new[] { beers, wine });
+        var dubmarine = Area("Dubmarine", 20, 10).AddComponent<Dubmarine>();
+        Set(dubmarine, "beerBottlePrefabs", new[] { Host.Prefab(() => Drink("PepperSchnapps", 0.3f, 1)) });
+        Obj("BarManager").AddComponent<BarManager>();
+
+        var boozedrome = Obj("Boozedrome", null, -20, 1, 0);
+        boozedrome.AddComponent<AudioSource>();
+        boozedrome.AddComponent<Boozedrome>().tracks = new[] { Clip("Opening", 120), Clip("Anthem", 180), Clip("Closing", 240) };
+
+        var jukebox = Area("Jukebox", 30, 10);
+        jukebox.AddComponent<AudioSource>().playOnAwake = false;
+        jukebox.AddComponent<OnEPlaySound>().myMusic = new[] { Clip("Polka", 60), Clip("Schlager", 90) };
+
+        var ambient = Obj("AmbientSpeaker", null, -30, 2, 10);
+        ambient.tag = "AmbientSounds";
+        ambient.AddComponent<AudioSource>().playOnAwake = false;
+        var randomSound = ambient.AddComponent<PlayRandomSound>();
+        randomSound.myMusic = new[] { Clip("Birds", 20), Clip("Crowd", 25) };
+        randomSound.timeBetweenClips = 30f;
+
+        var booth = Area("PhotoBooth", 40, 10).AddComponent<Photoboot>();
+        booth.photobootCamera = Add<Camera>("BoothCamera", booth.transform, 0, 0, 1.5f);
+        booth.photobootCamera.targetTexture = new RenderTexture(64, 48, 24);
+        booth.flash = Add<Light>("Flash", booth.transform, 0, 1, 1.5f);
+        booth.flash.intensity = 0f;
+
+        var speaker = Obj("PartySpeaker", null, 10, 0.25f, -10);
+        speaker.AddComponent<PhotonView>().ViewID = 1;
+        speaker.AddComponent<Rigidbody>();
+        speaker.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+        var pickup = speaker.AddComponent<PickupItem>();
+        speaker.GetComponent<PhotonView>().ObservedComponents.Add(pickup);
+        pickup.partySpeakerSpawnPoint = Obj("PartySpeakerSpawn", null, 10, 0.25f, -10).transform;
+        pickup.theTrigger = Area("PickupArea", 10, -10, 8).AddComponent<PlayerTrigger>();
+
+        var destination = Obj("PortalExit", null, -40, 1.5f, -10).transform;
+        destination.rotation = Quaternion.Euler(0, 90, 0);
+        Area("Portal", -10, -10).AddComponent<Portal>().destination = destination;
+
+        var sniper = Obj("OkkieSniper").AddComponent<SecretOkkieSniper>();
+        sniper.gameObject.AddComponent<AudioSource>();
+        sniper.okkieSounds = new[] { Clip("Okkie", 1) };
+        sniper.okkies = new GameObject[2];
+        for (int i = 0; i < 2; i++)
+        {
+            var okkie = Obj("Okkie" + i, null, i * 6, 1.6f, 30);
+            okkie.layer = LayerMask.NameToLayer("SecretOkkie");
+            okkie.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+            okkie.AddComponent<Okkie>().interactable = Obj("Glow", okkie.transform);
+            var body = Obj("Body", okkie.transform).AddComponent<Bobble>();
+            body.rotateX = 10f; body.translateY = 0.1f;
+            sniper.okkies[i] = okkie;
+        }
+
+        var evilBot = Area("EvilBot", -10, 20).AddComponent<EvilBotOnPlayerEnter>();
+        evilBot.m = new Material((Shader)null) { name = "EvilBotOverlay" };
+        evilBot.resetPlayerAfter = 10f;
+
+        var emitter = Area("Confetti", -20, 20);
+        emitter.AddComponent<ParticleSystem>();
+        emitter.AddComponent<onESpawnParticle>();
+
+        var screen = Obj("MediaScreen", null, 0, 3, 40);
+        screen.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+        screen.AddComponent<Fake3dSound>();
+
+        Add<Light>("StageSpot", null, -20, 6, 0).tag = "SmashShadows";
     }
 
     static void Hud()

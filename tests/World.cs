@@ -12,7 +12,13 @@ public abstract class World : IDisposable
     protected World()
     {
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "playerprefs-tests.json"));
-        Host.Reset();
+        NewRun(false);
+    }
+
+    // A new run of the game; a restart keeps what PlayerPrefs saved.
+    protected static void NewRun(bool restart)
+    {
+        Host.Reset(restart);
         Time.captureDeltaTime = 1f / 60f;
         UnityEngine.Random.InitState(1);
         foreach (var type in typeof(TTPlayerLogic).Assembly.GetTypes())

@@ -51,14 +51,15 @@ namespace UnityEngine
 
         public static bool QuitRequested => Application.quitRequested;
 
-        // Clears the scene, the clock, input, scenes and PlayerPrefs, for a fresh run.
-        public static void Reset()
+        // Clears the scene, the clock, input, scenes and PlayerPrefs, for a fresh run; a restart keeps
+        // the saved PlayerPrefs, as a new run of the game would.
+        public static void Reset(bool restart = false)
         {
             Engine.Clear();
             Input.Clear();
             SceneManagement.SceneManager.scenes.Clear();
             Application.quitRequested = false;
-            PlayerPrefs.DeleteAll();
+            if (restart) PlayerPrefs.Reload(); else PlayerPrefs.DeleteAll();
             Photon.Pun.PhotonNetwork.Clear();
         }
     }

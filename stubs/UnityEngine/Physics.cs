@@ -153,7 +153,7 @@ namespace UnityEngine
                 {
                     // Comes to rest on top of what it fell onto.
                     rb.transform.position += new Vector3(0, floor.bounds.max.y - own.bounds.min.y, 0);
-                    rb.velocity = Vector3.zero;
+                    rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z);
                     rb.angularVelocity = Vector3.zero;
                 }
             }
