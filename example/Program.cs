@@ -94,6 +94,17 @@ public static class Program
             if (!shown.TryGetValue(g, out var before) || before != text) Console.WriteLine(g.name + ": " + text);
             shown[g] = text;
         }
+        foreach (var o in Resources.FindObjectsOfTypeAll(typeof(RenderHeads.Media.AVProVideo.MediaPlayer)))
+        {
+            var media = (RenderHeads.Media.AVProVideo.MediaPlayer)o;
+            string playing = media.IsPlaying ? media.OpenedPath : null;
+            if (playing != null && (!shown.TryGetValue(media, out var before) || before != playing)) Console.WriteLine(media.name + " plays " + playing);
+            shown[media] = playing;
+        }
+        var flag = GameObject.Find("BoozedromeFlag");
+        var image = flag ? flag.GetComponent<MeshRenderer>().sharedMaterial.mainTexture : null;
+        if (image != null && !shown.ContainsKey(image)) Console.WriteLine("BoozedromeFlag shows a " + image.width + "x" + image.height + " image");
+        if (image != null) shown[image] = "";
         var player = TTStayinAlive.LocalPlayerInstance;
         if (player && (player.transform.position - lastPosition).magnitude > 0.05f)
         {

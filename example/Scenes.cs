@@ -200,7 +200,23 @@ public static class Scenes
         screen.AddComponent<Fake3dSound>();
 
         Add<Light>("StageSpot", null, -20, 6, 0).tag = "SmashShadows";
+
+        var flag = Add<MeshRenderer>("BoozedromeFlag", null, -20, 6, -5);
+        flag.sharedMaterial = new Material((Shader)null) { name = "Flag" };
+        flag.gameObject.AddComponent<BoozedromeFlag>();
+
+        var screens = Obj("VideoScreens", null, 0, 3, 40).AddComponent<VideoScreenManager>();
+        screens.screens = new[] { Add<MeshRenderer>("Screen1", screens.transform).gameObject, Add<MeshRenderer>("Screen2", screens.transform, 8).gameObject };
+        screens.lightSource = Add<MeshRenderer>("ScreenLight", screens.transform, 4, 2);
+        screens.streamMediaPlayer = Find<RenderHeads.Media.AVProVideo.MediaPlayer>("MediaScreen");
+        screens.scenesatMediaPlayer = Add<RenderHeads.Media.AVProVideo.MediaPlayer>("RadioPlayer", screens.transform);
+        screens.streamMaterial = new Material((Shader)null) { name = "Stream" };
+        screens.streamLightSourceMaterial = new Material((Shader)null) { name = "StreamLight" };
+        screens.slideMaterial = new Material((Shader)null) { name = "Slides" };
+        screens.slideLightSourceMaterial = new Material((Shader)null) { name = "SlidesLight" };
     }
+
+    static T Find<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
 
     static void Hud()
     {
