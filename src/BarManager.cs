@@ -25,6 +25,7 @@ public class BarManager : MonoBehaviour
                     if (knownBeerBottles.Count < maxRigidBodies) {
                         break;
                     }
+                    Destroy(knownBeerBottles[i]);
                     knownBeerBottles.RemoveAt(i);
                 }
             }

@@ -93,9 +93,9 @@ public class SceneAuthentication : MonoBehaviour
 
                         if (result == "0")
                         {
-                            // Appends to the token, so a second call on the same component joins
-                            // both tokens together.
-                            apiToken += data;
+                            // Each token replaces the last, so a second call on the same component
+                            // sends only its own.
+                            apiToken = data;
                             Debug.Log("API Token Received");
                             LoadingText.loadingText = "API Token received";
                             break;

@@ -66,8 +66,6 @@ public class VideoScreenManager : MonoBehaviour
 
         StartCoroutine(GetSlides());
         StartCoroutine(GetTwitchStreams("RevisionParty"));
-        // Overrides the streamEnabled setting just read, so startup always begins in stream mode.
-        mode = ScreenMode.stream;
         StartCoroutine(SetMode(mode));
     }
 

@@ -13,6 +13,8 @@ public class CoreTests : World
         var announcement = text.GetComponent<Announcement>();
         Host.Frame();
         Assert.StartsWith("Welcome Home!", text.text);
+        Host.Seconds(1f);
+        Assert.StartsWith("Welcome Home!", text.text);
         Assert.True(text.enabled);
 
         Announcement.announcement = "Hello";

@@ -459,6 +459,24 @@ public class EngineTests : World
     }
 
     [Fact]
+    public void J24_ThrownBottlesAreCappedOldestFirstAndTheOwnIsKept()
+    {
+        var player = EnterWorld();
+        Find("BarManager").GetComponent<BarManager>().maxRigidBodies = 3;
+        MoveTo(player, 10, 10);
+        var hand = player.GetComponent<TTDrunk>().beerBottleParent;
+        for (int i = 0; i < 5; i++)
+        {
+            Press(KeyCode.E);
+            while (hand.childCount > 0) Press(KeyCode.R);
+            Host.Frames(2);
+        }
+        Assert.True(Resources.FindObjectsOfTypeAll(typeof(BeerBottleManager)).Length < 3);
+        Assert.True(BarManager.myBeerBottle);
+        Assert.Contains(BarManager.myBeerBottle, BarManager.knownBeerBottles);
+    }
+
+    [Fact]
     public void ASecondDrinkIsRefusedWhileOneIsInHand()
     {
         var player = EnterWorld();

@@ -100,6 +100,38 @@ public class WebTests : World
     }
 
     [Fact]
+    public void J2_ASecondSignInOnTheSameComponentSendsOnlyItsOwnToken()
+    {
+        var first = SignIn();
+        using var browser = new HttpClient();
+        browser.GetStringAsync(first + "&name=Alice").Wait();
+        Host.Seconds(2.1f);
+        Find<SceneAuthentication>().AuthenticateSceneID();
+        Host.Frame();
+        var second = Regex.Matches(log.ToString(), @"OpenURL: (\S+)")[1].Groups[1].Value;
+        Assert.Matches("token=[0-9a-f]{32}$", second);
+        browser.GetStringAsync(second + "&name=Bob").Wait();
+        Host.Seconds(2.1f);
+        Assert.True(Find("ChooseWorld").activeSelf);
+        Assert.Equal("Bob", PlayerPrefs.GetString("username"));
+    }
+
+    [Fact]
+    public void J30_TheSettingsChooseSlidesOrStreamAtStart()
+    {
+        EditSettings("\"streamEnabled\": \"1\"", "\"streamEnabled\": \"0\"");
+        Load("Login", usePortal: true);
+        Host.Frames(2);
+        Find<Launcher>().LoginWithName("Alice");
+        Click("JoinWorld");
+        Host.Seconds(2f);
+        var manager = Find("VideoScreens").GetComponent<VideoScreenManager>();
+        Assert.Same(manager.slideMaterial, manager.screens[0].GetComponent<Renderer>().material);
+        Assert.False(manager.streamMediaPlayer.IsPlaying);
+        Assert.Equal("Beamslides", Find("Announcement").GetComponent<TMPro.TextMeshProUGUI>().text);
+    }
+
+    [Fact]
     public void J2_ATokenThePortalDoesNotKnowEndsInTheNotification()
     {
         SignIn();
@@ -138,6 +170,7 @@ public class WebTests : World
         var manager = Find("VideoScreens").GetComponent<VideoScreenManager>();
         var stream = manager.streamMediaPlayer;
         Assert.Equal("https://streams.example/revision/best.m3u8", stream.OpenedPath);
+        Assert.Same(manager.streamMaterial, manager.screens[0].GetComponent<Renderer>().material);
 
         Host.Press(KeyCode.F2);
         Host.Seconds(1.5f);
