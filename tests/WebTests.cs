@@ -116,16 +116,22 @@ public class WebTests : World
         Assert.Equal("Bob", PlayerPrefs.GetString("username"));
     }
 
-    [Fact]
-    public void J30_TheSettingsChooseSlidesOrStreamAtStart()
+    // The world entered with the portal's settings, without SceneID.
+    static VideoScreenManager ScreensWithPortalSettings()
     {
-        EditSettings("\"streamEnabled\": \"1\"", "\"streamEnabled\": \"0\"");
         Load("Login", usePortal: true);
         Host.Frames(2);
         Find<Launcher>().LoginWithName("Alice");
         Click("JoinWorld");
         Host.Seconds(2f);
-        var manager = Find("VideoScreens").GetComponent<VideoScreenManager>();
+        return Find("VideoScreens").GetComponent<VideoScreenManager>();
+    }
+
+    [Fact]
+    public void J30_TheSettingsChooseSlidesOrStreamAtStart()
+    {
+        EditSettings("\"streamEnabled\": \"1\"", "\"streamEnabled\": \"0\"");
+        var manager = ScreensWithPortalSettings();
         Assert.Same(manager.slideMaterial, manager.screens[0].GetComponent<Renderer>().material);
         Assert.False(manager.streamMediaPlayer.IsPlaying);
         Assert.Equal("Beamslides", Find("Announcement").GetComponent<TMPro.TextMeshProUGUI>().text);
@@ -162,12 +168,7 @@ public class WebTests : World
     [Fact]
     public void J30_StreamSlidesAndSwitchingAsTheKeysSay()
     {
-        Load("Login", usePortal: true);
-        Host.Frames(2);
-        Find<Launcher>().LoginWithName("Alice");
-        Click("JoinWorld");
-        Host.Seconds(2f);
-        var manager = Find("VideoScreens").GetComponent<VideoScreenManager>();
+        var manager = ScreensWithPortalSettings();
         var stream = manager.streamMediaPlayer;
         Assert.Equal("https://streams.example/revision/best.m3u8", stream.OpenedPath);
         Assert.Same(manager.streamMaterial, manager.screens[0].GetComponent<Renderer>().material);
