@@ -117,8 +117,11 @@ public static class Program
             string hand = drunk.beerBottleParent.childCount > 0 ? drunk.beerBottleParent.GetChild(0).name.Replace("(Clone)", "") : "";
             if (hand != lastHand) Console.WriteLine(hand != "" ? "in hand: " + hand : "the empty bottle is thrown");
             lastHand = hand;
-            if (Mathf.Abs(drunk.drunkenness - lastDrunkenness) >= 0.01f) Console.WriteLine("drunkenness " + drunk.drunkenness.ToString("0.00"));
-            lastDrunkenness = drunk.drunkenness;
+            // What the drunken post effect was last given.
+            var sheet = drunk.cameraTransform.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>().context.propertySheets.All.FirstOrDefault();
+            float strength = sheet == null ? 0f : sheet.properties.GetFloat("uDrunkenness");
+            if (Mathf.Abs(strength - lastDrunkenness) >= 0.01f) Console.WriteLine("drunkenness " + strength.ToString("0.00"));
+            lastDrunkenness = strength;
         }
         if (Cursor.visible != lastCursor)
         {

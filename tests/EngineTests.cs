@@ -110,12 +110,13 @@ public class EngineTests : World
         var player = EnterWorld();
         var logic = player.GetComponent<TTPlayerLogic>();
         var animator = logic.modelTransform.GetComponent<Animator>();
+        bool Triggered(string name) => ((System.Collections.Generic.HashSet<string>)typeof(Animator).GetField("triggers", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(animator)).Contains(name);
         Press(KeyCode.Alpha1);
-        Assert.Equal((1f, 0f, true), (animator.GetFloat("Emote"), animator.GetFloat("Dance"), animator.IsTriggerSet("StartEmote")));
+        Assert.Equal((1f, 0f, true), (animator.GetFloat("Emote"), animator.GetFloat("Dance"), Triggered("StartEmote")));
         Host.Hold(KeyCode.LeftShift);
         Press(KeyCode.Alpha0);
         Host.Release(KeyCode.LeftShift);
-        Assert.Equal((0f, 10f, true), (animator.GetFloat("Emote"), animator.GetFloat("Dance"), animator.IsTriggerSet("StartDance")));
+        Assert.Equal((0f, 10f, true), (animator.GetFloat("Emote"), animator.GetFloat("Dance"), Triggered("StartDance")));
 
         logic.cameraYaw.rotation = Quaternion.Euler(0, 30, 0);
         Host.Frames(2);

@@ -35,7 +35,7 @@ public class WebTests : World
         Console.SetOut(log);
     }
 
-    public new void Dispose()
+    public override void Dispose()
     {
         Console.SetOut(console);
         portal.Dispose();

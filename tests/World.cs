@@ -25,7 +25,7 @@ public abstract class World : IDisposable
             if (!type.ContainsGenericParameters) type.TypeInitializer?.Invoke(null, null);
     }
 
-    public void Dispose() => Host.Reset();
+    public virtual void Dispose() => Host.Reset();
 
     // A scene object carrying T, set up before its Awake as a loaded scene would have it.
     protected static T Add<T>(string name, Action<T> setUp = null, Transform parent = null) where T : Component

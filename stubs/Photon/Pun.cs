@@ -12,7 +12,6 @@ namespace Photon.Realtime
     public class Player
     {
         public string NickName { get; set; } = "";
-        public string UserId { get; set; }
         public int ActorNumber { get; internal set; }
         public bool IsLocal { get; internal set; }
         public override string ToString() => "#" + ActorNumber + " '" + NickName + "'";
@@ -26,8 +25,6 @@ namespace Photon.Realtime
     public class RoomOptions
     {
         public byte MaxPlayers { get; set; }
-        public bool IsVisible { get; set; } = true;
-        public bool IsOpen { get; set; } = true;
     }
 
     public class TypedLobby
@@ -39,7 +36,7 @@ namespace Photon.Realtime
     {
         public string Name { get; internal set; }
         public byte MaxPlayers { get; internal set; }
-        public int PlayerCount { get; internal set; }
+        internal int PlayerCount;
     }
 
     public enum DisconnectCause { None, ExceptionOnConnect, Exception, ServerTimeout, ClientTimeout, DisconnectByClientLogic, InvalidRegion, InvalidAuthentication, MaxCcuReached }
@@ -54,16 +51,12 @@ namespace Photon.Pun
         void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
     }
 
-    public struct PhotonMessageInfo
-    {
-        public Player Sender { get; internal set; }
-    }
+    public struct PhotonMessageInfo { }
 
     public class PhotonStream
     {
         readonly Queue<object> data = new Queue<object>();
         public bool IsWriting { get; }
-        public bool IsReading => !IsWriting;
         public PhotonStream(bool write) { IsWriting = write; }
         public void SendNext(object obj) => data.Enqueue(obj);
         public object ReceiveNext() => data.Dequeue();
@@ -94,11 +87,8 @@ namespace Photon.Pun
         public virtual void OnDisable() => PhotonNetwork.targets.Remove(this);
         public virtual void OnConnectedToMaster() { }
         public virtual void OnDisconnected(DisconnectCause cause) { }
-        public virtual void OnCreatedRoom() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnJoinRoomFailed(short returnCode, string message) { }
-        public virtual void OnCreateRoomFailed(short returnCode, string message) { }
-        public virtual void OnLeftRoom() { }
     }
 
     public class DefaultPool
@@ -119,15 +109,10 @@ namespace Photon.Pun
         public static string NickName { get => LocalPlayer.NickName; set => LocalPlayer.NickName = value; }
         public static AuthenticationValues AuthValues { get; set; }
         public static bool IsConnected { get; private set; }
-        public static bool IsConnectedAndReady => IsConnected;
         public static bool InRoom => CurrentRoom != null;
         public static bool IsMasterClient => InRoom;
         public static Room CurrentRoom { get; private set; }
-        public static string CloudRegion { get; private set; }
         public static int SerializationRate { get; set; } = 10;
-        public static int SendRate { get; set; } = 20;
-        public static bool AutomaticallySyncScene { get; set; }
-        public static string GameVersion { get; set; }
         public static DefaultPool PrefabPool { get; } = new DefaultPool();
 
         static void Raise(Action<MonoBehaviourPunCallbacks> e) => events.Enqueue(e);
@@ -141,19 +126,9 @@ namespace Photon.Pun
                 return true;
             }
             IsConnected = true;
-            CloudRegion = region.ToLowerInvariant();
             LocalPlayer.ActorNumber = 1;
-            LocalPlayer.UserId = AuthValues?.UserId ?? Guid.NewGuid().ToString();
             Raise(t => t.OnConnectedToMaster());
             return true;
-        }
-
-        public static void Disconnect()
-        {
-            if (!IsConnected) return;
-            IsConnected = false;
-            CurrentRoom = null;
-            Raise(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
         }
 
         public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
@@ -172,7 +147,6 @@ namespace Photon.Pun
             }
             room.PlayerCount++;
             CurrentRoom = room;
-            if (created) Raise(t => t.OnCreatedRoom());
             Raise(t => t.OnJoinedRoom());
             return true;
         }
@@ -239,10 +213,10 @@ namespace Photon.Pun
                 foreach (var c in mine.ObservedComponents.OfType<IPunObservable>().Select((o, i) => (o, i)).ToArray())
                 {
                     var stream = new PhotonStream(true);
-                    c.o.OnPhotonSerializeView(stream, new PhotonMessageInfo { Sender = LocalPlayer });
+                    c.o.OnPhotonSerializeView(stream, new PhotonMessageInfo());
                     foreach (var copy in copies)
                         if (copy.ObservedComponents.Count > c.i && copy.ObservedComponents[c.i] is IPunObservable target)
-                            target.OnPhotonSerializeView(stream.ToReader(), new PhotonMessageInfo { Sender = mine.Owner });
+                            target.OnPhotonSerializeView(stream.ToReader(), new PhotonMessageInfo());
                 }
             }
         }
@@ -250,7 +224,7 @@ namespace Photon.Pun
         internal static void Clear()
         {
             targets.Clear(); events.Clear(); rooms.Clear();
-            IsConnected = false; CurrentRoom = null; CloudRegion = null; AuthValues = null;
+            IsConnected = false; CurrentRoom = null; AuthValues = null;
             LocalPlayer = new Player { IsLocal = true, ActorNumber = -1 };
             PrefabPool.ResourceCache.Clear();
             sinceSerialize = 0; lastViewId = 0; SerializationRate = 10;

@@ -23,11 +23,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public class CommandBuffer
-    {
-        // Host-readable: how many full-screen passes were drawn.
-        public int blits;
-    }
+    public class CommandBuffer { }
 
     public struct RenderTargetIdentifier { }
 }
@@ -40,30 +36,20 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessAttribute : Attribute
     {
         public readonly Type renderer;
-        public readonly PostProcessEvent eventType;
-        public readonly string menuItem;
-        public readonly bool allowInSceneView;
         public PostProcessAttribute(Type renderer, PostProcessEvent eventType, string menuItem, bool allowInSceneView = true)
         {
-            this.renderer = renderer; this.eventType = eventType; this.menuItem = menuItem; this.allowInSceneView = allowInSceneView;
+            this.renderer = renderer;
         }
     }
 
     public class ParameterOverride<T>
     {
         public T value;
-        public bool overrideState;
-        public ParameterOverride() { }
-        public ParameterOverride(T value) { this.value = value; }
     }
     public sealed class FloatParameter : ParameterOverride<float> { }
-    public sealed class BoolParameter : ParameterOverride<bool> { }
     public sealed class Vector4Parameter : ParameterOverride<Vector4> { }
 
-    public class PostProcessEffectSettings : ScriptableObject
-    {
-        public BoolParameter enabled = new BoolParameter { value = true };
-    }
+    public class PostProcessEffectSettings : ScriptableObject { }
 
     public sealed class Bloom : PostProcessEffectSettings
     {
@@ -97,8 +83,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
-        public bool isGlobal = true;
-        public float weight = 1f;
         public PostProcessProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
 
@@ -145,7 +129,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public static void BlitFullscreenTriangle(CommandBuffer cmd, RenderTargetIdentifier source, RenderTargetIdentifier destination, PropertySheet propertySheet, int pass)
         {
-            cmd.blits++;
         }
     }
 
@@ -171,7 +154,7 @@ namespace UnityEngine.Rendering.PostProcessing
                     foreach (var s in volume.profile.settings.ToArray())
                     {
                         var attr = s.GetType().GetCustomAttribute<PostProcessAttribute>();
-                        if (attr == null || !s.enabled.value) continue;
+                        if (attr == null) continue;
                         if (!layer.renderers.TryGetValue(s, out var r))
                         {
                             layer.renderers[s] = r = (PostProcessEffectRenderer)Activator.CreateInstance(attr.renderer);

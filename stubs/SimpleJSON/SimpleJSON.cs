@@ -32,7 +32,7 @@ namespace SimpleJSON
         public string Value => IsNull ? "" : element.ValueKind == JsonValueKind.String ? element.GetString()
             : element.ValueKind == JsonValueKind.True ? "true" : element.ValueKind == JsonValueKind.False ? "false" : element.GetRawText();
 
-        public int AsInt => int.TryParse(Value, out var i) ? i : double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? (int)d : 0;
+        int AsInt => int.TryParse(Value, out var i) ? i : double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? (int)d : 0;
 
         public static implicit operator string(JSONNode n) => n == null ? null : n.Value;
         public static implicit operator int(JSONNode n) => n == null ? 0 : n.AsInt;

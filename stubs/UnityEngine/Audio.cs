@@ -25,15 +25,11 @@ namespace UnityEngine
         public bool mute { get; set; }
         public float time { get => timeValue; set => timeValue = value; }
         public bool isPlaying => playing || Time.now < oneShotUntil;
-        // Host-readable: the clip last given to PlayOneShot.
-        public AudioClip lastOneShot { get; private set; }
 
         public void Play() { if (clip != null) playing = true; }
         public void Stop() { playing = false; timeValue = 0; oneShotUntil = 0; }
-        public void Pause() { playing = false; }
         public void PlayOneShot(AudioClip c)
         {
-            lastOneShot = c;
             if (c != null) oneShotUntil = System.Math.Max(oneShotUntil, Time.now + c.length);
         }
 

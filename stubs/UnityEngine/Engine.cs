@@ -15,7 +15,6 @@ namespace UnityEngine
         // Every frame lasts captureDeltaTime, so runs are repeatable.
         public static float captureDeltaTime { get; set; } = 1f / 60f;
         public static float deltaTime => captureDeltaTime;
-        public static float fixedDeltaTime => captureDeltaTime;
         public static float time => (float)now;
         public static int frameCount => frames;
     }
@@ -263,7 +262,7 @@ namespace UnityEngine
 
         internal static void DestroyScene()
         {
-            foreach (var g in Objects()) if (g.transform.parent == null && !g.keepOnLoad) DestroyNow(g);
+            foreach (var g in Objects()) if (g.transform.parent == null) DestroyNow(g);
         }
 
         // Instantiate: copies the hierarchy and points references inside it at the copies.

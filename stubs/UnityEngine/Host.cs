@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Press(KeyCode key) { Input.pressed.Add(key); }
         public static void Hold(KeyCode key) { Input.pending.Add(key); }
         public static void Release(KeyCode key) { Input.releasing.Add(key); }
-        public static bool IsHeld(KeyCode key) => Input.held.Contains(key);
         // Unity's key names, as InputManager.asset writes them: "e", "left shift", "f1", "tab".
         public static KeyCode KeyFromName(string name) => Input.KeyFromName(name);
 

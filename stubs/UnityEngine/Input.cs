@@ -22,15 +22,15 @@ namespace UnityEngine
         class Axis { public string name; public KeyCode pos, neg, altPos, altNeg; public float sensitivity = 1; public int type, axis; }
 
         static List<Axis> axes;
-        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>(), releasing = new HashSet<KeyCode>();
         internal static Vector3 mouseDelta, frameMouse, mousePositionValue;
 
         internal static void BeginFrame()
         {
-            down.Clear(); up.Clear();
+            down.Clear();
             foreach (var k in pending.Concat(pressed)) if (held.Add(k)) down.Add(k);
-            foreach (var k in releasing) if (held.Remove(k)) up.Add(k);
+            foreach (var k in releasing) held.Remove(k);
             pending.Clear(); releasing.Clear();
             foreach (var k in pressed) releasing.Add(k);
             pressed.Clear();
@@ -40,18 +40,16 @@ namespace UnityEngine
         internal static void EndFrame() { }
         internal static void Clear()
         {
-            held.Clear(); down.Clear(); up.Clear(); pending.Clear(); pressed.Clear(); releasing.Clear();
+            held.Clear(); down.Clear(); pending.Clear(); pressed.Clear(); releasing.Clear();
             mouseDelta = frameMouse = mousePositionValue = Vector3.zero;
         }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static Vector3 mousePosition => mousePositionValue;
 
         public static bool GetButton(string name) => Find(name).Any(a => Keys(a).Any(GetKey));
         public static bool GetButtonDown(string name) => Find(name).Any(a => Keys(a).Any(GetKeyDown));
-        public static bool GetButtonUp(string name) => Find(name).Any(a => Keys(a).Any(GetKeyUp));
 
         public static float GetAxis(string name)
         {
@@ -65,7 +63,6 @@ namespace UnityEngine
             }
             return best;
         }
-        public static float GetAxisRaw(string name) => GetAxis(name);
 
         static IEnumerable<KeyCode> Keys(Axis a) => new[] { a.pos, a.neg, a.altPos, a.altNeg }.Where(k => k != KeyCode.None);
 

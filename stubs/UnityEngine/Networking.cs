@@ -33,7 +33,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] bytes = new byte[0];
-        public byte[] data => bytes;
         public string text => Encoding.UTF8.GetString(bytes);
         internal virtual void Received() { }
     }
@@ -53,10 +52,7 @@ namespace UnityEngine.Networking
         public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -65,11 +61,10 @@ namespace UnityEngine.Networking
         readonly WWWForm form;
         public string url { get; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-        public long responseCode { get; private set; }
+        long responseCode;
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
-        public bool isDone { get; private set; }
 
         UnityWebRequest(string url, string method, WWWForm form) { this.url = url; this.method = method; this.form = form; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", null);
@@ -93,8 +88,7 @@ namespace UnityEngine.Networking
                 isNetworkError = true;
                 error = e is InvalidOperationException || e is UriFormatException ? "Malformed URL" : "Cannot connect to destination host";
             }
-            isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            return new UnityWebRequestAsyncOperation { isDone = true };
         }
 
         public void Dispose() { }

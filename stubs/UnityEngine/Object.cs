@@ -26,7 +26,6 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object o) => Engine.Destroy(o);
-        public static void DontDestroyOnLoad(Object o) { if (o is GameObject g) g.transform.root.gameObject.keepOnLoad = true; else if (o is Component c) DontDestroyOnLoad(c.gameObject); }
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -54,7 +53,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
         internal bool inScene = true;
-        internal bool keepOnLoad;
         string tagValue = "Untagged";
 
         public GameObject() : this("New Game Object") { }
@@ -139,9 +137,7 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.CompareTag(t);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponentInChildren<T>() where T : Component => go.GetComponentInChildren<T>();
         internal virtual void AfterClone() { }
     }
@@ -184,9 +180,6 @@ namespace UnityEngine
         internal bool awoken, started;
         internal override void AfterClone() { awoken = started = false; }
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -198,7 +191,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
-        public Transform root => parentValue == null ? this : parentValue.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -233,8 +225,6 @@ namespace UnityEngine
             set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
         public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -251,9 +241,7 @@ namespace UnityEngine
             return new Vector3(q.x / localScale.x, q.y / localScale.y, q.z / localScale.z);
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public Transform Find(string path)
         {

@@ -102,8 +102,6 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
     }
 
     public struct RaycastHit
@@ -142,7 +140,7 @@ namespace UnityEngine
             foreach (var rb in Engine.Objects().SelectMany(g => g.components.OfType<Rigidbody>()).ToArray())
             {
                 if (rb.isKinematic || !rb.gameObject.activeInHierarchy) continue;
-                if (rb.useGravity) rb.velocity += gravity * dt;
+                rb.velocity += gravity * dt;
                 rb.velocity *= 1f / (1f + rb.drag * dt);
                 rb.angularVelocity *= 1f / (1f + rb.angularDrag * dt);
                 var own = rb.GetComponent<Collider>();

@@ -212,9 +212,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetTrigger(string name) => triggers.Add(name);
-        public void ResetTrigger(string name) => triggers.Remove(name);
-        // Host-readable: whether a trigger was set and not yet consumed.
-        public bool IsTriggerSet(string name) => triggers.Contains(name);
         public void SetLayerWeight(int layer, float weight) => weights[layer] = weight;
         public float GetLayerWeight(int layer) => weights.TryGetValue(layer, out var w) ? w : 0f;
         // The host sets the current state, as the state machine would.

@@ -55,7 +55,6 @@ namespace UnityEngine
             if (!tags.Contains(tag)) throw new UnityException("Tag: " + tag + " is not defined.");
         }
         internal static int Layer(string name) { Load(); return name == "" ? -1 : layers.IndexOf(name); }
-        internal static string LayerName(int layer) { Load(); return layer >= 0 && layer < layers.Count ? layers[layer] : ""; }
     }
 
     public struct LayerMask
@@ -64,7 +63,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => TagManager.Layer(name);
-        public static string LayerToName(int layer) => TagManager.LayerName(layer);
         public static int GetMask(params string[] names)
         {
             int mask = 0;

@@ -43,12 +43,7 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
     }
 
-    public class Image : Graphic { }
-
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable { get; set; } = true;
-    }
+    public class Selectable : MonoBehaviour { }
 
     public class Button : Selectable
     {
@@ -112,6 +107,5 @@ namespace UnityEngine.EventSystems
     {
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnDrag(PointerEventData eventData) { }
     }
 }
