@@ -165,7 +165,6 @@ namespace Photon.Pun
                 Debug.LogError("DefaultPool failed to load \"" + prefabName + "\". Make sure it's in a \"Resources\" folder.");
                 return null;
             }
-            var view = prefab.GetComponent<PhotonView>();
             return Spawn(prefab, position, rotation, v => { v.owner = LocalPlayer; v.ViewID = LocalPlayer.ActorNumber * 1000 + ++lastViewId; v.prefabName = prefabName; });
         }
 
@@ -206,7 +205,7 @@ namespace Photon.Pun
             sinceSerialize += Time.deltaTime;
             if (SerializationRate <= 0 || sinceSerialize < 1.0 / SerializationRate - 1e-6) return;
             sinceSerialize = 0;
-            var views = Engine.Objects().SelectMany(g => g.components.OfType<PhotonView>()).Where(v => v.gameObject.activeInHierarchy).ToArray();
+            var views = Engine.Components<PhotonView>().Where(v => v.gameObject.activeInHierarchy).ToArray();
             foreach (var mine in views.Where(v => v.IsMine))
             {
                 var copies = views.Where(v => v.remoteCopy && v.ViewID == mine.ViewID).ToArray();

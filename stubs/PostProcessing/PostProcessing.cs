@@ -144,11 +144,12 @@ namespace UnityEngine.Rendering.PostProcessing
         // active volumes' profiles.
         internal static void RenderAll()
         {
-            foreach (var layer in Engine.Objects().SelectMany(g => g.components.OfType<PostProcessLayer>()).ToArray())
+            var volumes = Engine.Components<PostProcessVolume>();
+            foreach (var layer in Engine.Components<PostProcessLayer>())
             {
                 var cam = layer.GetComponent<Camera>();
                 if (!layer.isActiveAndEnabled || cam == null || !cam.enabled) continue;
-                foreach (var volume in Engine.Objects().SelectMany(g => g.components.OfType<PostProcessVolume>()).ToArray())
+                foreach (var volume in volumes)
                 {
                     if (!volume.isActiveAndEnabled || volume.profile == null) continue;
                     foreach (var s in volume.profile.settings.ToArray())

@@ -36,7 +36,7 @@ namespace UnityEngine
         // Advances every playing source by one frame.
         internal static void Tick()
         {
-            foreach (var s in Engine.Objects().SelectMany(g => g.components.OfType<AudioSource>()).ToArray())
+            foreach (var s in Engine.Components<AudioSource>())
             {
                 if (!s.playing || !s.gameObject.activeInHierarchy || s.clip == null) continue;
                 s.timeValue += Time.deltaTime;

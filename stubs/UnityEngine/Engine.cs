@@ -37,8 +37,10 @@ namespace UnityEngine
         internal static void Register(GameObject g) => objects.Add(g);
         internal static GameObject[] Objects() => objects.Where(g => !g.destroyed && g.inScene).ToArray();
 
-        static IEnumerable<MonoBehaviour> Behaviours() =>
-            Objects().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+        // Every component of type T on the scene's objects, active or not.
+        internal static T[] Components<T>() => Objects().SelectMany(g => g.components.OfType<T>()).ToArray();
+
+        static IEnumerable<MonoBehaviour> Behaviours() => Components<MonoBehaviour>();
 
         internal static object Send(Component c, string message, params object[] args)
         {

@@ -120,7 +120,7 @@ namespace UnityEngine
         internal static void Clear() => touching.Clear();
 
         static IEnumerable<Collider> All() =>
-            Engine.Objects().SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Live).ToArray();
+            Engine.Components<Collider>().Where(c => c.Live).ToArray();
 
         internal static IEnumerable<Collider> Overlapping(Collider self)
         {
@@ -137,7 +137,7 @@ namespace UnityEngine
         internal static void Step()
         {
             float dt = Time.deltaTime;
-            foreach (var rb in Engine.Objects().SelectMany(g => g.components.OfType<Rigidbody>()).ToArray())
+            foreach (var rb in Engine.Components<Rigidbody>())
             {
                 if (rb.isKinematic || !rb.gameObject.activeInHierarchy) continue;
                 rb.velocity += gravity * dt;

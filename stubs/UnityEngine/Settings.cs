@@ -19,11 +19,11 @@ namespace UnityEngine
             foreach (var raw in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "ProjectSettings", file)))
             {
                 var line = raw.Trim();
-                if (line.StartsWith("- ")) line = line.Substring(2);
-                else if (line == "-") line = "";
+                bool item = line == "-" || line.StartsWith("- ");
+                if (item) line = line.Substring(1).Trim();
                 int colon = line.IndexOf(": ");
-                if (raw.Trim().StartsWith("- ") && colon < 0) yield return ("-", line);
-                else if (raw.Trim() == "-") yield return ("-", "");
+                // A list item without a key is a plain value, such as a tag or a layer name.
+                if (item && colon < 0) yield return ("-", line);
                 else if (colon > 0) yield return (line.Substring(0, colon), line.Substring(colon + 2).Trim());
                 else if (line.EndsWith(":")) yield return (line.TrimEnd(':'), "");
             }
