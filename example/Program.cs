@@ -23,7 +23,7 @@ public static class Program
         Scenes.Register(args.Contains("--portal"));
         UnityEngine.SceneManagement.SceneManager.LoadScene("Login");
         Host.Frames(2);
-        Console.WriteLine("Commands: press KEY | hold KEY | release KEY | mouse DX DY [SCROLL] | wait SECONDS | click BUTTON | type TEXT | remote | quit");
+        Console.WriteLine("Commands: press KEY | hold KEY | release KEY | mouse DX DY [SCROLL] | wait SECONDS | click BUTTON | type TEXT | drag NAME DX DY | remote | quit");
         Report();
         string line;
         while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -69,6 +69,20 @@ public static class Program
                 Host.Frames(12);
                 Console.WriteLine("remote copy of " + PhotonNetwork.NickName + " at " + copy.transform.position);
                 break;
+            case "drag":
+                // The event system's part: pointer down on the object, the mouse moved, pointer up.
+                var trigger = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.EventSystems.EventTrigger)).Cast<UnityEngine.EventSystems.EventTrigger>().FirstOrDefault(t => t.name == words[0] && t.isActiveAndEnabled);
+                if (trigger == null) { Console.WriteLine("? no " + words[0] + " is shown"); return; }
+                var start = Input.mousePosition;
+                trigger.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+                for (int i = 1; i <= 5; i++)
+                {
+                    Host.SetMousePosition(start + new Vector3(Number(words[1]), Number(words[2]), 0) * (i / 5f));
+                    Host.Frame();
+                }
+                trigger.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
+                Host.Frame();
+                break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("? unknown command " + command); break;
         }
@@ -90,7 +104,7 @@ public static class Program
         {
             var g = (Graphic)o;
             string text = g is TextMeshProUGUI t ? t.text : g is Text u ? u.text : null;
-            if (text == null || text == "" || !g.isActiveAndEnabled || g.name == "FPS") continue;
+            if (text == null || text == "" || !g.isActiveAndEnabled) continue;
             if (!shown.TryGetValue(g, out var before) || before != text) Console.WriteLine(g.name + ": " + text);
             shown[g] = text;
         }
@@ -100,6 +114,13 @@ public static class Program
             string playing = media.IsPlaying ? media.OpenedPath : null;
             if (playing != null && (!shown.TryGetValue(media, out var before) || before != playing)) Console.WriteLine(media.name + " plays " + playing);
             shown[media] = playing;
+        }
+        foreach (var o in Resources.FindObjectsOfTypeAll(typeof(RectTransform)))
+        {
+            var rect = (RectTransform)o;
+            string size = rect.sizeDelta.x + "x" + rect.sizeDelta.y;
+            if (shown.TryGetValue(rect, out var before) && before != size) Console.WriteLine(rect.name + " is " + size);
+            shown[rect] = size;
         }
         var flag = GameObject.Find("BoozedromeFlag");
         var image = flag ? flag.GetComponent<MeshRenderer>().sharedMaterial.mainTexture : null;

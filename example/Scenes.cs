@@ -253,6 +253,8 @@ public static class Scenes
         ButtonFor("ChatTabButton", chat.transform, tabs.SetChatTab);
         ButtonFor("SettingsTabButton", chat.transform, tabs.SetSettingsTab);
         Settings(settingsTab.transform, crosshair, fps.gameObject);
+        var quit = Add<Quit>("QuitGame", settingsTab.transform);
+        ButtonFor("QuitButton", quit.transform, quit.QuitApplication);
     }
 
     // The settings panel: each child is one setting named as SettingsManager.Callback reads it.
@@ -373,6 +375,8 @@ public static class Scenes
                 hair[i * 2 + h].sharedMaterial = new Material((Shader)null) { name = "Hair" };
             }
         }
+        // As the prefab holds it: the female body shown, with her controller.
+        models[1].gameObject.SetActive(false);
         var hand = Obj("Hand", model.transform, 0.3f, 1.1f, 0.3f).transform;
         var flashlight = Obj("Flashlight", model.transform, 0, 1.5f, 0.2f).AddComponent<Flashlight>();
         flashlight.key = KeyCode.F;
@@ -410,6 +414,7 @@ public static class Scenes
         alive.photonView = view; alive.snorren = snorren; alive.hairMaterials = hair; alive.animator = animator;
         alive.maleAnimator = new RuntimeAnimatorController { name = "Male" };
         alive.femaleAnimator = new RuntimeAnimatorController { name = "Female" };
+        animator.runtimeAnimatorController = alive.femaleAnimator;
         var transformView = player.AddComponent<CustomTransformView>();
         view.ObservedComponents.AddRange(new Component[] { alive, transformView, bodily });
         return player;

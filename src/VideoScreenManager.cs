@@ -138,23 +138,26 @@ public class VideoScreenManager : MonoBehaviour
         {
             case ScreenMode.stream:
                 Debug.Log("Starting stream: " + streams[streamNr].name + " " + streams[streamNr].url);
-                // The first stream start comes from Start and shows no announcement.
+                // The first SetMode comes from Start and announces neither mode.
                 if(!firsttime)
                 {
                     Announcement.announcement = "Stream: " + streams[streamNr].name;
                 }
-                else { firsttime = false; }
                 StopSlides();
                 StartStream(streams[streamNr]);
                 mode = ScreenMode.stream;
                 break;
             case ScreenMode.slide:
-                Announcement.announcement = "Beamslides";
+                if(!firsttime)
+                {
+                    Announcement.announcement = "Beamslides";
+                }
                 StopStream();
                 StartSlides();
                 mode = ScreenMode.slide;
                 break;
         }
+        firsttime = false;
     }
 
     private void StopSlides()

@@ -17,9 +17,7 @@ public class fpsCounter : MonoBehaviour {
         if(dt > 1.0 / updateRate) {
             fps = frameCount / dt;
             frameCount = 0;
-            // Subtracts the window instead of zeroing so leftover time carries into the next
-            // window.
-            dt -= 1.0f / updateRate;
+            dt = 0;
         }
 
         _fpsText.text = (int)fps + " FPS";

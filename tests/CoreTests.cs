@@ -64,6 +64,9 @@ public class CoreTests : World
         Assert.Equal("0 FPS", text.text);
         Host.Frame();
         Assert.Equal("32 FPS", text.text);
+        // The next window counts its own frames over its own time.
+        Host.Frames(5);
+        Assert.Equal("32 FPS", text.text);
     }
 
     [Fact]

@@ -47,6 +47,7 @@ public class EngineTests : World
         Find("Bloom").GetComponent<Slider>().value = 1.5f;
         Find("Gamma").GetComponent<Slider>().value = 2f;
         Find("SuperSampling").GetComponent<Slider>().value = 3;
+        Host.Frame();
         Assert.False(Find("Crosshair").activeSelf);
         Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
         Assert.Equal(1280, PlayerPrefs.GetInt("SettingsWindowedWidth"));
@@ -67,6 +68,10 @@ public class EngineTests : World
         Assert.Equal("Smashing", Label("Quality"));
         Assert.Equal(360f, player.GetComponent<TTCameraLogic>().pitchSpeed);
         Assert.True(Find("AmbientSpeaker").GetComponent<AudioSource>().mute);
+        // Back out of fullscreen, the window saved before the restart returns.
+        Find("ToggleFullscreen").GetComponent<Toggle>().isOn = false;
+        Host.Frame();
+        Assert.Equal((1280, 720, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
     }
 
     [Fact]

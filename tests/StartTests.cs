@@ -60,6 +60,14 @@ public class StartTests : World
         Assert.Equal("Something happened", Find("NotificationText").GetComponent<TextMeshProUGUI>().text);
         Click("Quit");
         Assert.True(Host.QuitRequested);
+
+        NewRun(false);
+        EnterWorld();
+        Host.Press(KeyCode.Tab);
+        Host.Frames(2);
+        Click("SettingsTabButton");
+        Click("QuitButton");
+        Assert.True(Host.QuitRequested);
     }
 
     [Fact]
@@ -128,5 +136,22 @@ public class StartTests : World
         Assert.InRange(copy.transform.position.x, x0 + 0.01f, x0 + 0.99f);
         Host.Seconds(0.2f);
         AssertNear(player.transform.position, copy.transform.position, 0.01f);
+        // The copy stands for the player on another client and does not shove it.
+        float z = player.transform.position.z;
+        Host.Hold(KeyCode.W);
+        Host.Seconds(1f);
+        Assert.True(player.transform.position.z > z + 1f);
+
+        // Seeded so the owner picks a female player.
+        NewRun(false);
+        UnityEngine.Random.InitState(3);
+        player = EnterWorld("Eve");
+        copy = Host.RemoteCopy(player.GetComponent<PhotonView>());
+        Host.Seconds(0.2f);
+        foreach (var shown in new[] { player, copy })
+        {
+            Assert.Equal((true, false), (shown.transform.Find("Model/Female").gameObject.activeSelf, shown.transform.Find("Model/Male").gameObject.activeSelf));
+            Assert.Equal("Female", shown.GetComponent<TTStayinAlive>().animator.runtimeAnimatorController.name);
+        }
     }
 }

@@ -134,7 +134,11 @@ public class WebTests : World
         var manager = ScreensWithPortalSettings();
         Assert.Same(manager.slideMaterial, manager.screens[0].GetComponent<Renderer>().material);
         Assert.False(manager.streamMediaPlayer.IsPlaying);
-        Assert.Equal("Beamslides", Find("Announcement").GetComponent<TMPro.TextMeshProUGUI>().text);
+        var text = Find("Announcement").GetComponent<TMPro.TextMeshProUGUI>();
+        Assert.StartsWith("Welcome Home!", text.text);
+        Host.Press(KeyCode.F2);
+        Host.Seconds(1.5f);
+        Assert.Equal("Stream: RevisionParty (default)", text.text);
     }
 
     [Fact]

@@ -215,6 +215,7 @@ namespace UnityEngine
             ProcessDestroys();
             if (sceneToLoad != null) SceneManagement.SceneManager.Load();
             Input.EndFrame();
+            Screen.EndFrame();
         }
 
         internal static void Destroy(Object o)

@@ -50,12 +50,13 @@ namespace UnityEngine
 
         public static bool QuitRequested => Application.quitRequested;
 
-        // Clears the scene, the clock, input, scenes and PlayerPrefs, for a fresh run; a restart keeps
-        // the saved PlayerPrefs, as a new run of the game would.
+        // Clears the scene, the clock, input, the screen, scenes and PlayerPrefs, for a fresh run; a
+        // restart keeps the saved PlayerPrefs, as a new run of the game would.
         public static void Reset(bool restart = false)
         {
             Engine.Clear();
             Input.Clear();
+            Screen.Reset();
             SceneManagement.SceneManager.scenes.Clear();
             Application.quitRequested = false;
             if (restart) PlayerPrefs.Reload(); else PlayerPrefs.DeleteAll();

@@ -162,7 +162,18 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        static (int, int, FullScreenMode)? pending;
+        // As in Unity, the change takes effect when the frame ends.
+        public static void SetResolution(int w, int h, FullScreenMode mode) => pending = (w, h, mode);
+
+        internal static void EndFrame()
+        {
+            if (pending is (int w, int h, FullScreenMode mode)) { width = w; height = h; fullScreenMode = mode; }
+            pending = null;
+        }
+
+        // A new run starts in its window.
+        internal static void Reset() { width = 1280; height = 720; fullScreenMode = FullScreenMode.Windowed; pending = null; }
     }
 
     public static class QualitySettings
