@@ -74,13 +74,14 @@ public static class Program
                 var trigger = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.EventSystems.EventTrigger)).Cast<UnityEngine.EventSystems.EventTrigger>().FirstOrDefault(t => t.name == words[0] && t.isActiveAndEnabled);
                 if (trigger == null) { Console.WriteLine("? no " + words[0] + " is shown"); return; }
                 var start = Input.mousePosition;
-                trigger.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+                var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+                trigger.OnPointerDown(pointer);
                 for (int i = 1; i <= 5; i++)
                 {
                     Host.SetMousePosition(start + new Vector3(Number(words[1]), Number(words[2]), 0) * (i / 5f));
                     Host.Frame();
                 }
-                trigger.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
+                trigger.OnPointerUp(pointer);
                 Host.Frame();
                 break;
             case "quit": Application.Quit(); break;

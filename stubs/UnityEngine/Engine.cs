@@ -74,10 +74,13 @@ namespace UnityEngine
 
         internal static void Added(Component c)
         {
-            if (c is MonoBehaviour mb && c.go.activeInHierarchy)
-            {
-                if (loading) pendingAwake.Add(mb); else Awaken(mb);
-            }
+            if (c is MonoBehaviour mb && c.go.activeInHierarchy) AwakenOrQueue(mb);
+        }
+
+        // While a scene loads, Awake waits until all its objects are built.
+        static void AwakenOrQueue(MonoBehaviour mb)
+        {
+            if (loading) pendingAwake.Add(mb); else Awaken(mb);
         }
 
         static void Awaken(MonoBehaviour mb)
@@ -117,7 +120,7 @@ namespace UnityEngine
                 {
                     if (after)
                     {
-                        if (!mb.awoken) { if (loading) pendingAwake.Add(mb); else Awaken(mb); }
+                        if (!mb.awoken) AwakenOrQueue(mb);
                         else if (mb.enabledValue) Send(mb, "OnEnable");
                     }
                     else if (mb.awoken)
@@ -291,8 +294,7 @@ namespace UnityEngine
             root.transform.SetParent(parent, false);
             foreach (var g in Subtree(root))
                 if (g.activeInHierarchy)
-                    foreach (var mb in g.components.OfType<MonoBehaviour>().ToArray())
-                    { if (loading) pendingAwake.Add(mb); else Awaken(mb); }
+                    foreach (var mb in g.components.OfType<MonoBehaviour>().ToArray()) AwakenOrQueue(mb);
             return root;
         }
 

@@ -139,6 +139,12 @@ namespace UnityEngine
         public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
         public T GetComponentInChildren<T>() where T : Component => go.GetComponentInChildren<T>();
+        // The first T on this object or the nearest parent that has one.
+        internal T GetComponentInParent<T>() where T : Component
+        {
+            for (var t = transform; t != null; t = t.parent) { var c = t.GetComponent<T>(); if (c) return c; }
+            return null;
+        }
         internal virtual void AfterClone() { }
     }
 

@@ -21,10 +21,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody
-        {
-            get { for (var t = transform; t != null; t = t.parent) { var r = t.GetComponent<Rigidbody>(); if (r) return r; } return null; }
-        }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.one);
         public Bounds bounds
         {
@@ -125,20 +122,15 @@ namespace UnityEngine
         internal static IEnumerable<Collider> Overlapping(Collider self)
         {
             var b = self.bounds;
-            return All().Where(c => !IsUnder(c.transform, self.transform) && !Mirrors(c, self) && c.bounds.Intersects(b));
+            return All().Where(c => !IsUnder(c.transform, self.transform) && c.bounds.Intersects(b) && !Mirrors(c, self));
         }
 
         // A remote copy stands for the object on another client, so it does not meet the one it mirrors.
         static bool Mirrors(Collider a, Collider b)
         {
-            Photon.Pun.PhotonView x = View(a.transform), y = View(b.transform);
+            var x = a.GetComponentInParent<Photon.Pun.PhotonView>();
+            var y = b.GetComponentInParent<Photon.Pun.PhotonView>();
             return x != null && y != null && x != y && x.ViewID == y.ViewID && (x.remoteCopy || y.remoteCopy);
-        }
-
-        static Photon.Pun.PhotonView View(Transform t)
-        {
-            for (; t != null; t = t.parent) if (t.GetComponent<Photon.Pun.PhotonView>() is Photon.Pun.PhotonView v) return v;
-            return null;
         }
 
         static bool IsUnder(Transform t, Transform root)
