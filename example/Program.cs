@@ -23,7 +23,7 @@ public static class Program
         Scenes.Register(args.Contains("--portal"));
         UnityEngine.SceneManagement.SceneManager.LoadScene("Login");
         Host.Frames(2);
-        Console.WriteLine("Commands: press KEY | hold KEY | release KEY | mouse DX DY [SCROLL] | wait SECONDS | click BUTTON | type TEXT | drag NAME DX DY | remote | quit");
+        Console.WriteLine("Commands: press KEY | hold KEY | release KEY | mouse DX DY [SCROLL] | wait SECONDS | click BUTTON | set SLIDER VALUE | type TEXT | drag NAME DX DY | remote | quit");
         Report();
         string line;
         while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -53,9 +53,18 @@ public static class Program
                 break;
             case "wait": Host.Seconds(Number(rest)); break;
             case "click":
-                var button = Resources.FindObjectsOfTypeAll(typeof(Button)).Cast<Button>().FirstOrDefault(b => b.name == rest && b.isActiveAndEnabled);
-                if (button == null) { Console.WriteLine("? no button " + rest + " is shown"); return; }
-                button.onClick.Invoke();
+                var button = Shown<Button>(rest);
+                var toggle = Shown<Toggle>(rest);
+                if (button == null && toggle == null) { Console.WriteLine("? no button or toggle " + rest + " is shown"); return; }
+                if (button != null) button.onClick.Invoke();
+                else toggle.isOn = !toggle.isOn;
+                Host.Frames(2);
+                break;
+            case "set":
+                // As when the slider's handle is dragged: its own clamp and rounding apply.
+                var slider = Shown<Slider>(words[0]);
+                if (slider == null) { Console.WriteLine("? no slider " + words[0] + " is shown"); return; }
+                slider.value = Number(words[1]);
                 Host.Frames(2);
                 break;
             case "type":
@@ -71,7 +80,7 @@ public static class Program
                 break;
             case "drag":
                 // The event system's part: pointer down on the object, the mouse moved, pointer up.
-                var trigger = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.EventSystems.EventTrigger)).Cast<UnityEngine.EventSystems.EventTrigger>().FirstOrDefault(t => t.name == words[0] && t.isActiveAndEnabled);
+                var trigger = Shown<UnityEngine.EventSystems.EventTrigger>(words[0]);
                 if (trigger == null) { Console.WriteLine("? no " + words[0] + " is shown"); return; }
                 var start = Input.mousePosition;
                 var pointer = new UnityEngine.EventSystems.PointerEventData(null);
@@ -90,6 +99,9 @@ public static class Program
     }
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    static T Shown<T>(string name) where T : Behaviour =>
+        Resources.FindObjectsOfTypeAll(typeof(T)).Cast<T>().FirstOrDefault(b => b.name == name && b.isActiveAndEnabled);
 
     // Prints the panels shown or hidden, the texts that changed, the player's moves and the cursor.
     static void Report()
