@@ -15,12 +15,16 @@ public class BarInstance : MonoBehaviour
 	public static List<BarInstance> instances = new List<BarInstance>();
 
 	void Awake() {
-		// Instances are added to a static list and are never removed.
+		// Instances are added to a static list and removed again in OnDestroy.
 		instances.Add(this);
         // With no prefabs, Update returns early and the bar does nothing.
         if (beerBottlePrefabs.Length == 0) {
         	Debug.Log("Warning: " + this + " has no beer bottle prefabs and is automatically disabled.");
         }
+    }
+
+    void OnDestroy() {
+        instances.Remove(this);
     }
 
     protected void Init() {

@@ -12,9 +12,8 @@ public class BarManager : MonoBehaviour
     void Update()
     {
         int indexOfMyBottle = -1;
-        // Trimming only runs while the count is at most maxRigidBodies, and stops once it falls
-        // below that.
-        if (knownBeerBottles.Count <= maxRigidBodies) {
+        // Trimming runs once the count reaches maxRigidBodies, and stops once it falls below that.
+        if (knownBeerBottles.Count >= maxRigidBodies) {
             if (myBeerBottle != null) {
                 indexOfMyBottle = knownBeerBottles.IndexOf(myBeerBottle);
             }

@@ -129,15 +129,15 @@ public class DayNightCycle : MonoBehaviour
             // margin.
             float v = 0;
             // check whether the player is inside the toilet tunnel
-            Vector3 playerToBoxCenter =  playerInstance.position - toiletTunnelVolume.center;
+            Vector3 playerToBoxCenter =  playerInstance.position - toiletTunnelVolume.bounds.center;
             playerToBoxCenter.x = Mathf.Abs(playerToBoxCenter.x); playerToBoxCenter.y = Mathf.Abs(playerToBoxCenter.y); playerToBoxCenter.z = Mathf.Abs(playerToBoxCenter.z);
-            playerToBoxCenter -=  toiletTunnelVolume.size*0.5f;
+            playerToBoxCenter -=  toiletTunnelVolume.bounds.extents;
             if (Mathf.Max(Mathf.Max(playerToBoxCenter.x, playerToBoxCenter.y), playerToBoxCenter.z) > 0.1f)
             {
                 // Outside the tunnel, fade by distance to the inside volume
-                Vector3 t = playerInstance.position - insideVolume.center;
+                Vector3 t = playerInstance.position - insideVolume.bounds.center;
                 t.x = Mathf.Abs(t.x); t.y = Mathf.Abs(t.y); t.z = Mathf.Abs(t.z);
-                t -=  insideVolume.size*0.5f;
+                t -=  insideVolume.bounds.extents;
                 // Distance outside the inside box, divided by fadeRange, plus fadeBias; at
                 // distance 5 with range 10 and bias 0, v is 0.5.
                 v = Mathf.Clamp01(Mathf.Max(Mathf.Max(t.x,t.y),t.z)/fadeRange + fadeBias);

@@ -80,7 +80,8 @@ public class PickupItem : MonoBehaviourPunCallbacks, IPunObservable
     
     active = theTrigger.active;
 
-    respawnTime -= Time.deltaTime;
+    // The timer runs only while the item is left alone.
+    respawnTime = itsOurs ? defaultRespawnTime : respawnTime - Time.deltaTime;
 
     // Only the owner resets an item that fell below deathPlane, flew above roof, or timed out. The
     // new position then reaches others through sync.
@@ -129,7 +130,7 @@ public class PickupItem : MonoBehaviourPunCallbacks, IPunObservable
       }
       wantedToPickup = true;
     }
-    if(photonView.IsMine) {
+    if(photonView.IsMine && itsOurs) {
         // The owner's velocity is capped at 0.1 so a carried item cannot be flung.
         r.velocity = Vector3.ClampMagnitude(r.velocity, 0.1f);
     }

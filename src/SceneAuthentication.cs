@@ -135,7 +135,9 @@ public class SceneAuthentication : MonoBehaviour
         form2.AddField("p", apiToken);
 
         // Result "0" means verified, "1" means still pending; either pending or an error keeps
-        // polling, so the user has about retries * retryDelay seconds to log in.
+        // polling, so the user has about retries * retryDelay seconds to log in. When time runs out
+        // the user is told the server's last pending or failed answer, or else a connection error.
+        string failure = "Connection Error, check your internet";
         for (int i = 0; i < retries; i++)
         {
             using (UnityWebRequest www = UnityWebRequest.Post("https://www.game-portal.example/api/checkToken.php", form2))
@@ -175,12 +177,14 @@ public class SceneAuthentication : MonoBehaviour
                             string data = serverResponse["data"].Value;
                             Debug.Log("sceneID Pending: " + result + " : " + data);
                             LoadingText.loadingText = "SceneID verification pending";
+                            failure = LoadingText.loadingText;
                         }
                         else
                         {
                             string data = serverResponse["data"].Value;
                             Debug.LogError("ERRRORROROR: " + result + " : " + data);
                             LoadingText.loadingText = "SceneID verification failed";
+                            failure = LoadingText.loadingText;
                         }
                     }
                     else
@@ -192,7 +196,7 @@ public class SceneAuthentication : MonoBehaviour
             LoadingText.loadingText = "Checking API Token " + (retries - i);
             yield return new WaitForSeconds(retryDelay);
         }
-        gameObject.GetComponent<LoginUIScript>().SetNotification("Connection Error, check your internet");
+        gameObject.GetComponent<LoginUIScript>().SetNotification(failure);
     }
 
     /// <summary>

@@ -120,9 +120,11 @@ public class SettingsManager : MonoBehaviour {
 
         if(sender.name == "ToggleFullscreen") {
             if(toggle.isOn) {
-                // switch to fullscreen
-                PlayerPrefs.SetInt("SettingsWindowedWidth", Screen.width);
-                PlayerPrefs.SetInt("SettingsWindowedHeight", Screen.height);
+                // switch to fullscreen; the size to restore is recorded only while windowed
+                if (Screen.fullScreenMode == FullScreenMode.Windowed) {
+                    PlayerPrefs.SetInt("SettingsWindowedWidth", Screen.width);
+                    PlayerPrefs.SetInt("SettingsWindowedHeight", Screen.height);
+                }
                 Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, FullScreenMode.FullScreenWindow);
             } else {
                 // switch to windowed

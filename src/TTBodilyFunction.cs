@@ -106,9 +106,12 @@ public class TTBodilyFunction : MonoBehaviourPunCallbacks, IPunObservable
                 }
                 else
                 {
-                    inactiveTimer += Time.deltaTime;
                     // The budget is refilled only after timeout seconds released; a release before
                     // that allows only the unused time.
+                    if (!wantsActive)
+                    {
+                        inactiveTimer += Time.deltaTime;
+                    }
                     if (inactiveTimer > timeout)
                     {
                         activeTimer = 0f;

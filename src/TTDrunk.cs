@@ -26,6 +26,7 @@ public class TTDrunk : MonoBehaviour
     public AudioClip[] slurpSounds;
     public Animator animator;
     private float aniT;
+    private Coroutine drinkAnimation;
 
     public static float HowDrunk()
     {
@@ -75,7 +76,9 @@ public class TTDrunk : MonoBehaviour
         drunkenness = Mathf.Clamp01(drunkenness);
         // Sobering waits saturationTime seconds after the last swig.
         saturationTimer = saturationTime;
-        StartCoroutine(DrinkAnimation());
+        // A new swig restarts the animation rather than running a second one on the same timer.
+        if (drinkAnimation != null) StopCoroutine(drinkAnimation);
+        drinkAnimation = StartCoroutine(DrinkAnimation());
         swigs--;
         // The empty bottle gets physics and a collider, is unparented and thrown up-forward.
         if (swigs == 0)

@@ -271,6 +271,11 @@ public class VideoScreenManager : MonoBehaviour
 
             yield return new WaitForSeconds(0.5f);
         }
+        // A rebuilt list may be shorter than the one streamNr was chosen from.
+        if (streamNr >= streamCount)
+        {
+            streamNr = 0;
+        }
         // Cleared after the last attempt too, so waiting SetMode calls resume with whatever list
         // was built.
         refreshingStreams = false;
@@ -382,9 +387,10 @@ public class VideoScreenManager : MonoBehaviour
                     }
                 }
             }
-            // If every attempt fails slidesRetrieved stays false and SetMode waits forever.
             if (result) { slidesRetrieved = true; break; } else { yield return new WaitForSeconds(retryInterval); }
         }
+        // Also set when every attempt failed, so SetMode stops waiting; slides that failed stay empty.
+        slidesRetrieved = true;
        
     }
 }

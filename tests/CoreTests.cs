@@ -196,6 +196,11 @@ public class CoreTests : World
         Assert.Equal(0f, RenderSettings.ambientIntensity);
         AssertNear(0.2f, RenderSettings.fogDensity);
         Assert.Equal(0f, RenderSettings.reflectionIntensity);
+        // The box is where its object puts it, not at the world origin.
+        inside.transform.position = new Vector3(0, 0, 50);
+        player.transform.position = new Vector3(100, 0, 50);
+        Host.Frame();
+        Assert.Equal(0f, RenderSettings.ambientIntensity);
     }
 
     [Fact]

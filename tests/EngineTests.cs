@@ -480,6 +480,10 @@ public class EngineTests : World
         Assert.True(Resources.FindObjectsOfTypeAll(typeof(BeerBottleManager)).Length < 3);
         Assert.True(BarManager.myBeerBottle);
         Assert.Contains(BarManager.myBeerBottle, BarManager.knownBeerBottles);
+        // Over the cap by more than one, the list is still trimmed down to the own bottle.
+        Find("BarManager").GetComponent<BarManager>().maxRigidBodies = 1;
+        Host.Frame();
+        Assert.Same(BarManager.myBeerBottle, Assert.Single(BarManager.knownBeerBottles));
     }
 
     [Fact]

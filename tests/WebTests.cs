@@ -139,6 +139,14 @@ public class WebTests : World
         Host.Press(KeyCode.F2);
         Host.Seconds(1.5f);
         Assert.Equal("Stream: RevisionParty (default)", text.text);
+
+        // Slides that can't be had at all still let the stream start.
+        NewRun(false);
+        EditSettings("\"streamEnabled\": \"0\"", "\"streamEnabled\": \"1\"");
+        EditSettings("slide0.png", "missing.png");
+        manager = ScreensWithPortalSettings();
+        Host.Seconds(16f);
+        Assert.Equal("https://streams.example/revision/best.m3u8", manager.streamMediaPlayer.OpenedPath);
     }
 
     [Fact]
@@ -149,7 +157,7 @@ public class WebTests : World
         portal = new PortalServer(data, port);
         Host.Seconds(21f);
         Assert.True(Find("Notification").activeSelf);
-        Assert.Equal("Connection Error, check your internet", Notification());
+        Assert.Equal("SceneID verification failed", Notification());
         Assert.Contains("unknown token", log.ToString());
     }
 
@@ -202,5 +210,11 @@ public class WebTests : World
         Assert.Equal("https://streams.example/revision/720p.m3u8", stream.OpenedPath);
         // The list was fetched again: its log line appears a second time.
         Assert.Equal(2, Regex.Matches(log.ToString(), "^2 1 - RevisionParty 720p", RegexOptions.Multiline).Count);
+
+        // A list that comes back shorter than the chosen entry falls back to its first.
+        File.WriteAllText(Path.Combine(data, "channels.json"), "{\"RevisionParty\": {\"url\": \"https://streams.example/revision/best.m3u8\", \"formats\": []}}");
+        Host.Press(KeyCode.F3);
+        Host.Seconds(2f);
+        Assert.Equal("https://streams.example/revision/best.m3u8", stream.OpenedPath);
     }
 }

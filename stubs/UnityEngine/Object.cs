@@ -186,6 +186,7 @@ namespace UnityEngine
         internal bool awoken, started;
         internal override void AfterClone() { awoken = started = false; }
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StopCoroutine(Coroutine routine) => routine.done = true;
     }
 
     public class Transform : Component, IEnumerable
